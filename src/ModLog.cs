@@ -41,6 +41,7 @@ internal static class ModLog
     public static void Init(BepInEx.Logging.ManualLogSource log)
     {
         _log = log;
+        PreviousCrashStep = null;
         try
         {
             if (System.IO.File.Exists(FilePath))

@@ -40,6 +40,24 @@ internal static class EnemyWatcher
 
     private const float DefaultHeight = 2f;
 
+    /// <summary>
+    /// Called every frame. Outside a run, or with General.Enabled off, the run's state is cleared.
+    /// A new RunManager starts a run; its enemies are scanned every General.ScanInterval seconds.
+    /// </summary>
+    public static void Update(float now)
+    {
+        var rm = ModConfig.Enabled.Value ? NetworkSingleton<RunManager>.Instance : null;
+        if (rm == null)
+        {
+            EndRun();
+            return;
+        }
+        if (rm.Pointer != _runPtr) StartRun(rm);
+        if (now < _nextScan) return;
+        _nextScan = now + ModConfig.ScanInterval.Value;
+        Scan();
+    }
+
     private static void EndRun()
     {
         // With no run and nothing tracked, repeated calls do nothing.

@@ -220,4 +220,15 @@ static partial class GameBarStyle
         }
         ModLog.Info(sb.ToString());
     }
+
+    /// <summary>t's path below root, as OwnParts writes it ("Fill Area/Fill/L"); empty for root itself.</summary>
+    static string PathFrom(Transform root, Transform t)
+    {
+        string path = "";
+        for (; t != null && t != root; t = t.parent)
+        {
+            path = path.Length == 0 ? t.name : t.name + "/" + path;
+        }
+        return path;
+    }
 }
