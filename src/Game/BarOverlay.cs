@@ -160,7 +160,7 @@ internal static class BarOverlay
         canvas.sortingOrder = SortingOrder;
         var scaler = _root.AddComponent<CanvasScaler>();
         scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-        scaler.referenceResolution = new Vector2(1920f, 1080f);
+        scaler.referenceResolution = new Vector2(1920f, BarRules.ReferenceHeight);
         // A value of 1 scales by screen height only, which matches the config's "scales with
         // screen height".
         scaler.matchWidthOrHeight = 1f;

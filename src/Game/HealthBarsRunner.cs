@@ -46,6 +46,6 @@ public class HealthBarsRunner : MonoBehaviour
     /// <summary>Logs a clean exit.</summary>
     public void OnApplicationQuit()
     {
-        ModLog.Step("clean exit");
+        ModLog.Step(ModLog.CleanExit);
     }
 }
