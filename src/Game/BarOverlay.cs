@@ -94,9 +94,7 @@ internal static class BarOverlay
                     float fill = BarRules.Fill(cur, max);
                     // Both anchors sit at the canvas's bottom-left corner, so the scaled screen
                     // point is the anchoredPosition.
-                    float x = screen.x * scale;
-                    float y = screen.y * scale;
-                    bar.Rect.anchoredPosition = new Vector2(x, y);
+                    bar.Rect.anchoredPosition = new Vector2(screen.x * scale, screen.y * scale);
                     if (bar.Slider != null)
                     {
                         // The game's bar is scaled as a whole to the wanted height; its width is
