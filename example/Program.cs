@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using BepInEx;
 using SpellBrigadeHealthBars.Game;
 using UnityEngine;
@@ -55,15 +54,10 @@ public static class Program
         Console.WriteLine($"Log file: {Path.Combine(root, Plugin.Name + ".log")}");
     }
 
-    /// <summary>Each active bar under the plug-in's canvas: position, size, fill and look.</summary>
+    /// <summary>Each bar on screen: position, size, fill and look.</summary>
     private static void PrintBars(int second)
     {
-        var canvas = Object.FindObjectOfType<Canvas>();
-        var bars = canvas == null
-            ? Array.Empty<RectTransform>()
-            : Enumerable.Range(0, canvas.transform.childCount)
-                .Select(i => (RectTransform)canvas.transform.GetChild(i))
-                .Where(bar => bar.gameObject.activeSelf).ToArray();
+        var bars = GameRun.Bars();
         Console.WriteLine($"{second,2} s: {bars.Length} bar(s)");
         foreach (var bar in bars)
         {

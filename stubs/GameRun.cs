@@ -86,6 +86,15 @@ public sealed class GameRun
         return enemy;
     }
 
+    /// <summary>The bars on screen: the active objects under the plug-in's canvas; none before it exists.</summary>
+    public static RectTransform[] Bars()
+    {
+        var canvas = Object.FindObjectOfType<Canvas>();
+        if (canvas == null) return new RectTransform[0];
+        return Enumerable.Range(0, canvas.transform.childCount).Select(i => (RectTransform)canvas.transform.GetChild(i))
+            .Where(bar => bar.gameObject.activeSelf).ToArray();
+    }
+
     /// <summary>One elite group per type.</summary>
     private static RunConfiguration Elites(params EnemyType[] types)
     {

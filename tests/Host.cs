@@ -56,19 +56,10 @@ internal sealed class Host
     public static void SetHealth(Enemy enemy, float health) =>
         enemy.GetComponent<EnemyHealthContainer>().CurrentHealth = health;
 
-    /// <summary>The active bars under the plug-in's canvas.</summary>
-    public static RectTransform[] Bars()
-    {
-        var canvas = Object.FindObjectOfType<Canvas>();
-        if (canvas == null) return new RectTransform[0];
-        return Enumerable.Range(0, canvas.transform.childCount).Select(i => (RectTransform)canvas.transform.GetChild(i))
-            .Where(bar => bar.gameObject.activeSelf).ToArray();
-    }
-
     /// <summary>The active bar above the enemy's screen point, or null.</summary>
     public static RectTransform BarOver(Enemy enemy)
     {
         float x = Camera.main.WorldToScreenPoint(enemy.transform.position).x * 1080f / Screen.height;
-        return Bars().FirstOrDefault(bar => System.Math.Abs(bar.anchoredPosition.x - x) < 0.5f);
+        return GameRun.Bars().FirstOrDefault(bar => System.Math.Abs(bar.anchoredPosition.x - x) < 0.5f);
     }
 }

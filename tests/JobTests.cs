@@ -19,7 +19,7 @@ public class JobTests
         host.Frames(60);
         Assert.StartsWith("SpellBrigadeHealthBars 0.1.0 log, started ", host.Log);
         Assert.Contains("INFO  SpellBrigadeHealthBars 0.1.0 loaded (General.Enabled is off: no bars are drawn).", host.Log);
-        Assert.Empty(Host.Bars());
+        Assert.Empty(GameRun.Bars());
     }
 
     [Fact]
@@ -28,7 +28,7 @@ public class JobTests
         var host = new Host("[Bar]\nWidth = 200\nHeight = 30\n");
         Host.SetHealth(host.Run.Listed, 50f);
         host.Frames(60);
-        var bar = Assert.Single(Host.Bars());
+        var bar = Assert.Single(GameRun.Bars());
         Assert.Equal(200f, bar.sizeDelta.x * bar.localScale.x, 3);
         Assert.Equal(30f, bar.sizeDelta.y * bar.localScale.y, 3);
     }
@@ -65,11 +65,11 @@ public class JobTests
         host.Run.Hoarder.gameObject.SetActive(false);
         host.Frames(1);
         Assert.Null(Host.BarOver(host.Run.Hoarder));
-        Assert.Equal(3, Host.Bars().Length);
+        Assert.Equal(3, GameRun.Bars().Length);
 
         Object.Destroy(host.Run.RunManager);
         host.Frames(1);
-        Assert.Empty(Host.Bars());
+        Assert.Empty(GameRun.Bars());
     }
 
     [Fact]
@@ -86,9 +86,9 @@ public class JobTests
         Host.SetHealth(host.Run.Elite, 40f);
 
         host.Frames(20);
-        Assert.Empty(Host.Bars());
+        Assert.Empty(GameRun.Bars());
         host.Frames(20);
-        var bar = Assert.Single(Host.Bars());
+        var bar = Assert.Single(GameRun.Bars());
         // The body is 2.5 high and the bar floats 0.5 above it; the 2160-line screen halves it.
         var head = Camera.main.WorldToScreenPoint(listed.transform.position + Vector3.up * 3f);
         Assert.Equal(head.x / 2f, bar.anchoredPosition.x, 3);
@@ -97,7 +97,7 @@ public class JobTests
 
         Host.SetHealth(listed, 0f);
         host.Frames(1);
-        Assert.Empty(Host.Bars());
+        Assert.Empty(GameRun.Bars());
     }
 
     [Fact]
@@ -106,7 +106,7 @@ public class JobTests
         var host = new Host();
         Host.SetHealth(host.Run.Listed, 50f);
         host.Frames(60);
-        var bar = Assert.Single(Host.Bars());
+        var bar = Assert.Single(GameRun.Bars());
         string PathOf(Transform t) => t.parent == bar ? t.name : PathOf(t.parent) + "/" + t.name;
         var parts = bar.GetComponentsInChildren<Transform>(true).Where(t => t != bar).Select(PathOf).OrderBy(p => p);
         Assert.Equal(new[] { "Background", "Fill Area", "Fill Area/Fill", "Fill Area/Fill/L", "Fill Area/Fill/R" }, parts);
@@ -121,7 +121,7 @@ public class JobTests
 
         ModConfig.GameStyle.Value = false;
         host.Frames(1);
-        Assert.Null(Assert.Single(Host.Bars()).GetComponent<Slider>());
+        Assert.Null(Assert.Single(GameRun.Bars()).GetComponent<Slider>());
         Assert.Contains("INFO  Bars now use the plain look.", host.Log);
     }
 
